@@ -5,7 +5,7 @@ public class PluginTests
     const BindingFlags Field=BindingFlags.Instance|BindingFlags.NonPublic;
     static object Get(Plugin p,string name)=>typeof(Plugin).GetField(name,Field).GetValue(p);
     static void Set(Plugin p,string name,object value)=>typeof(Plugin).GetField(name,Field).SetValue(p,value);
-    static double Seconds(Plugin p)=>((TimerCore)Get(p,"timer")).Seconds;
+    static TimerCore Timer(Plugin p)=>(TimerCore)Get(p,"timer");
     static (GameObject,Plugin) Load(){Paths.ManagedPath=Path.GetDirectoryName(typeof(PlayerController).Assembly.Location);var host=new GameObject();var p=host.AddComponent<Plugin>();
         new GameObject().AddComponent<PlayerController>();GameManager.Instance=new GameManager{IsCurrentSceneGameplay=true};GameManager.IsGamePaused=false;SaveManager.CurrentRunId="run-a";return (host,p);}
     /// <summary>Sets what Awake sets after the build check, which the stand-in game fails.</summary>
@@ -15,19 +15,19 @@ public class PluginTests
     static void Quit(GameObject host){host.SendMessage("OnApplicationQuit");host.SendMessage("OnDestroy");}
 
     [Fact] public void OtherGameBuildIsRefused(){var (host,p)=Load();Frames(host,0.1);
-        Assert.False((bool)Get(p,"ready"));Assert.Null(Get(p,"writer"));Assert.Null(PlayerController.OnPlayerCreation);Assert.Null(GameManager.OnBeforeGameLoaded);Assert.Null(((TimerCore)Get(p,"timer")).Run);}
+        Assert.False((bool)Get(p,"ready"));Assert.Null(Get(p,"writer"));Assert.Null(PlayerController.OnPlayerCreation);Assert.Null(GameManager.OnBeforeGameLoaded);Assert.Null(Timer(p).Run);}
     [Fact] public void CountsOnlyLiveUnpausedPlay(){var (host,p,_)=Start();Frames(host,1.2);
-        Assert.Equal("run-a",((TimerCore)Get(p,"timer")).Run);double played=Seconds(p);Assert.InRange(played,1,1.5);
+        Assert.Equal("run-a",Timer(p).Run);double played=Timer(p).Seconds;Assert.InRange(played,1,1.5);
         GameManager.IsGamePaused=true;host.SendMessage("Update");Thread.Sleep(1000);host.SendMessage("Update");GameManager.IsGamePaused=false;host.SendMessage("Update");
-        Assert.Equal(played,Seconds(p));Quit(host);}
-    [Fact] public void ResumesFromRecordOrMemoryAndQueuesThePreviousRun(){var (host,p,dir)=Start();var store=new TimerStore(Path.Combine(dir,"runs"));store.Save("run-b",3600);Frames(host,1.5);double played=Seconds(p);
-        SaveManager.CurrentRunId="run-b";host.SendMessage("Update");Assert.Equal("run-b",((TimerCore)Get(p,"timer")).Run);Assert.InRange(Seconds(p),3600,3600.1);Thread.Sleep(200);Assert.Equal(played,store.Load("run-a"));
-        SaveManager.CurrentRunId="run-a";host.SendMessage("Update");Assert.Equal(played,Seconds(p));Quit(host);}
+        Assert.Equal(played,Timer(p).Seconds);Quit(host);}
+    [Fact] public void ResumesFromRecordOrMemoryAndQueuesThePreviousRun(){var (host,p,_)=Start();var store=(TimerStore)Get(p,"store");store.Save("run-b",3600);Frames(host,1.5);double played=Timer(p).Seconds;
+        SaveManager.CurrentRunId="run-b";host.SendMessage("Update");Assert.Equal("run-b",Timer(p).Run);Assert.InRange(Timer(p).Seconds,3600,3600.1);Thread.Sleep(200);Assert.Equal(played,store.Load("run-a"));
+        SaveManager.CurrentRunId="run-a";host.SendMessage("Update");Assert.Equal(played,Timer(p).Seconds);Quit(host);}
     [Fact] public void QuitWritesTextAndRecord(){var (host,p,dir)=Start();Frames(host,1.5);Quit(host);
-        Assert.False(((Thread)Get(p,"writer")).IsAlive);Assert.Equal("Time Survived: 00:00:01",File.ReadAllText(Path.Combine(dir,"obs-time.txt")));Assert.Equal(Seconds(p),new TimerStore(Path.Combine(dir,"runs")).Load("run-a"));}
+        Assert.False(((Thread)Get(p,"writer")).IsAlive);Assert.Equal("Time Survived: 00:00:01",File.ReadAllText(Path.Combine(dir,"obs-time.txt")));Assert.Equal(Timer(p).Seconds,((TimerStore)Get(p,"store")).Load("run-a"));}
     [Fact] public void FailedWriteIsLoggedOnceAndRetried(){var (host,p,dir)=Start();string blocker=Path.Combine(dir,"blocked"),output=Path.Combine(blocker,"obs-time.txt");File.WriteAllText(blocker,"");Set(p,"output",output);
         var log=new StringWriter();var console=Console.Out;Console.SetOut(log);try{Frames(host,2.5);File.Delete(blocker);Thread.Sleep(1200);}finally{Console.SetOut(console);}
         Assert.Equal(2,log.ToString().Split("Timer file update failed").Length);Assert.Equal("Time Survived: 00:00:02",File.ReadAllText(output));Quit(host);}
-    [Fact] public void UnreadableRecordStopsTimerAndIsKept(){var (host,p,dir)=Start();var store=new TimerStore(Path.Combine(dir,"runs"));string path=store.StatePath("run-a");File.WriteAllText(path,"{");File.WriteAllText(path+".bak","no");
+    [Fact] public void UnreadableRecordStopsTimerAndIsKept(){var (host,p,_)=Start();var store=(TimerStore)Get(p,"store");string path=store.StatePath("run-a");File.WriteAllText(path,"{");File.WriteAllText(path+".bak","no");
         Frames(host,0.1);Quit(host);Assert.False((bool)Get(p,"ready"));Assert.Equal("{",File.ReadAllText(path));Assert.Equal("no",File.ReadAllText(path+".bak"));}
 }
