@@ -41,10 +41,10 @@ namespace ScavlandSurvivalTimer
         void Queue(){if(timer.Run==null)return;lock(gate){known[timer.Run]=timer.Seconds;pending[timer.Run]=timer.Seconds;pendingText=TimerCore.Format(timer.Seconds);}wake.Set();}
         /// <summary>
         /// Pending entries are cleared only after every write succeeds, so a failure is retried on
-        /// the next wake or after at most one second. The do-while runs one last pass after
-        /// stopping is set.
+        /// the next wake or after at most one second. stopping is read before each pass, so the
+        /// last pass starts after Stop has queued the final seconds.
         /// </summary>
-        void WriteLoop(){do{wake.WaitOne(1000);lock(gate)try{foreach(var k in pending)store.Save(k.Key,k.Value);if(pendingText!=null)TimerStore.AtomicWrite(output,Encoding.UTF8.GetBytes(pendingText),false);pending.Clear();pendingText=null;lastError=null;}catch(Exception e){if(lastError!=e.Message)Logger.LogError("Timer file update failed; will retry: "+e.Message);lastError=e.Message;}}while(!stopping);}
+        void WriteLoop(){bool last;do{wake.WaitOne(1000);last=stopping;lock(gate)try{foreach(var k in pending)store.Save(k.Key,k.Value);if(pendingText!=null)TimerStore.AtomicWrite(output,Encoding.UTF8.GetBytes(pendingText),false);pending.Clear();pendingText=null;lastError=null;}catch(Exception e){if(lastError!=e.Message)Logger.LogError("Timer file update failed; will retry: "+e.Message);lastError=e.Message;}}while(!last);}
         void OnApplicationQuit(){Stop();} void OnDestroy(){Stop();}
         /// <summary>
         /// Queue runs before stopping is set so the final seconds reach the writer's last pass. The
